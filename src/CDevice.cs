@@ -1,7 +1,5 @@
 using System.IO.Ports;
 using System.Windows.Forms;
-using FirmwareApp.Forms;
-using Utils.Xml;
 
 namespace FirmwareApp
 {

@@ -39,7 +39,7 @@ namespace FirmwareApp.bootloader
             {
                 // Drops any bytes still in the receive buffer so the reply read below belongs to
                 // this command and not to an earlier one.
-                _port.ReadExisting();
+                _port.DiscardInBuffer();
                 _port.Write(new byte[] { 0x55 }, 0, 1);
                 // Only a timeout counts as failure here; any other port exception propagates to
                 // the caller.
@@ -61,7 +61,7 @@ namespace FirmwareApp.bootloader
             // CheckDeviceType catches no timeout, so a silent device throws instead of returning
             // false.
             const byte OkByte = 0x0d;
-            _port.ReadExisting();
+            _port.DiscardInBuffer();
             _port.Write(new byte[] { 0x06 }, 0, 1);
             // If the first reply byte is not the ok byte, the check is skipped and true is
             // returned, so only a confirmed mismatch fails.
@@ -89,7 +89,7 @@ namespace FirmwareApp.bootloader
         public bool SetAddress(byte nAddr)
         {
             const byte okByte = 0x0d;
-            _port.ReadExisting();
+            _port.DiscardInBuffer();
             _port.Write(new byte[] { 0x05, nAddr }, 0, 2);
             if (_port.ReadByte() != okByte)
             {
@@ -107,7 +107,7 @@ namespace FirmwareApp.bootloader
         public bool LoadPageIndex(int nIndex)
         {
             const byte okByte = 0x0d;
-            _port.ReadExisting();
+            _port.DiscardInBuffer();
             // The page index is sent little-endian in two bytes; for example 300 goes out as 0x2C,
             // 0x01, and bits above 16 are lost.
             var index1 = (byte)(nIndex & 0xff);
@@ -128,7 +128,7 @@ namespace FirmwareApp.bootloader
         public bool LoadCRC(int crc)
         {
             const byte okByte = 0x0d;
-            _port.ReadExisting();
+            _port.DiscardInBuffer();
             // The checksum is sent as four bytes, low byte first; for example 0x01020304 goes out
             // as 04 03 02 01.
             var crc1 = (byte)(crc & 0xff);
@@ -155,7 +155,7 @@ namespace FirmwareApp.bootloader
         public bool LoadData(List<byte> buffer, int crc)
         {
             const byte okByte = 0x0d;
-            _port.ReadExisting();
+            _port.DiscardInBuffer();
             // This changes the caller's list: the command byte is put in front and two checksum
             // bytes are appended, so the same list cannot be resent unchanged.
             buffer.Insert(0, 0x02);
@@ -185,7 +185,7 @@ namespace FirmwareApp.bootloader
                 return -1;
             }
 
-            _port.ReadExisting();
+            _port.DiscardInBuffer();
             _port.Write(new byte[] { 0x04 }, 0, 1);
             if (_port.ReadByte() != okByte)
             {

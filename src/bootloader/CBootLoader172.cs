@@ -240,13 +240,13 @@ namespace FirmwareApp.bootloader
             }
             list.Add((byte)(crc ^ 0x01));
 
-            _port.ReadExisting();
+            _port.DiscardInBuffer();
             _port.Write(list.ToArray(), 0, list.Count);
             
             try
             {
                 // The reply is expected to be exactly 23 bytes; fewer causes a timeout and null,
-                // and extra bytes are left for the next ReadExisting to drop.
+                // and extra bytes are left for the next DiscardInBuffer to drop.
                 var buf = new byte[23];
 
                 for (var i = 0; i < buf.Length; i++)

@@ -240,7 +240,7 @@ namespace FirmwareApp.bootloader
 
             retVal.Add((byte)(crc ^ 0x01));
 
-            _port.ReadExisting();
+            _port.DiscardInBuffer();
             _port.Write(retVal.ToArray(), 0, retVal.Count);
             
             try

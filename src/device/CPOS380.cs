@@ -1,0 +1,9 @@
+namespace FirmwareApp.device
+{
+    /// <summary>
+    /// Перевод устройства в режим программирования командой CUsbSPMaster.
+    /// </summary>
+    internal class CPOS380 : CUsbSPMaster
+    {
+    }
+}
