@@ -127,6 +127,58 @@ namespace FirmwareApp.Tests
             }
         }
 
+        /// <summary>
+        /// The stand-in device (stubs/device.py) on a pseudo-terminal linked at the port path.
+        /// </summary>
+        internal sealed class StandIn : IDisposable
+        {
+            private readonly Process _process;
+            private readonly List<string> _lines = new List<string>();
+
+            public StandIn(string port, string options)
+            {
+                Port = port;
+                var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+                while (!File.Exists(Path.Combine(root.FullName, "stubs", "device.py")))
+                {
+                    root = root.Parent;
+                }
+
+                var script = Path.Combine(root.FullName, "stubs", "device.py");
+                _process = Process.Start(new ProcessStartInfo("python3", "-u " + script + " --link " + port + " " + options)
+                                             {
+                                                 UseShellExecute = false,
+                                                 RedirectStandardOutput = true
+                                             });
+                _process.OutputDataReceived += (s, e) =>
+                    {
+                        if (e.Data != null)
+                        {
+                            lock (_lines) _lines.Add(e.Data);
+                        }
+                    };
+                _process.BeginOutputReadLine();
+                Pump(() => Lines.Length > 0, 10);
+            }
+
+            public string Port { get; private set; }
+
+            /// <summary>
+            /// What the stand-in printed: each command it handled.
+            /// </summary>
+            public string[] Lines
+            {
+                get { lock (_lines) return _lines.ToArray(); }
+            }
+
+            public void Dispose()
+            {
+                _process.Kill();
+                _process.WaitForExit();
+                File.Delete(Port);
+            }
+        }
+
         private void AnswerFileDialog(Form form)
         {
             form.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = OpenFile;
