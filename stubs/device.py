@@ -63,6 +63,8 @@ class Device:
 
     def handle(self, command, payload):
         """Answers one bootloader command; returns (accepted, value)."""
+        if command in ("ping", "type", "size"):
+            self.log(command)
         if command == "ping":
             return True, 0
         if command == "type":
