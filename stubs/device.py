@@ -18,6 +18,14 @@ OK = 0x0D
 REFUSE = 0x00
 
 
+def check_byte(frame):
+    """The check byte both framed protocols end with: the XOR of the frame's bytes, XOR 0x01."""
+    check = 0x01
+    for byte in frame:
+        check ^= byte
+    return check
+
+
 class Device:
     def __init__(self, args, fd):
         self.args = args
@@ -116,10 +124,7 @@ class Device:
 
     def frame172(self):
         frame = self.read(23)
-        check = 0
-        for byte in frame[:22]:
-            check ^= byte
-        if frame[0] != 0x01 or frame[4] != 0x02 or frame[21] != 0x03 or frame[22] != check ^ 0x01:
+        if frame[0] != 0x01 or frame[4] != 0x02 or frame[21] != 0x03 or frame[22] != check_byte(frame[:22]):
             self.log("bad frame")
             return
         price, volume, error = frame[5:11], frame[11:17], frame[17:19]
@@ -141,10 +146,7 @@ class Device:
         else:
             return
         reply = [0x01, 0x30, 0x30, 0x34, 0x02, OK if accepted else REFUSE, value] + [0x30] * 14 + [0x03]
-        check = 0
-        for byte in reply:
-            check ^= byte
-        self.write(reply + [check ^ 0x01])
+        self.write(reply + [check_byte(reply)])
 
     def scales(self):
         if self.read()[0] != 0x01:
@@ -152,10 +154,7 @@ class Device:
         frame = [0x01]
         while frame[-1] != 0x03:
             frame.append(self.read()[0])
-        check = 0
-        for byte in frame:
-            check ^= byte
-        if self.read()[0] != check ^ 0x01 or len(frame) % 2 == 0:
+        if self.read()[0] != check_byte(frame) or len(frame) % 2 == 0:
             self.log("bad frame")
             return
         command = frame[1]
@@ -166,10 +165,7 @@ class Device:
             return
         accepted, value = self.handle(names[command], payload)
         reply = [0x01, OK if accepted else REFUSE, value, 0x03]
-        check = 0
-        for byte in reply:
-            check ^= byte
-        self.write(reply + [check ^ 0x01])
+        self.write(reply + [check_byte(reply)])
 
 
 def main():

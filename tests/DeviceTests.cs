@@ -13,12 +13,6 @@ namespace FirmwareApp.Tests
     {
         private const string Port = "/dev/ttyUSB90";
 
-        private static void Choose(MainForm form, string combo, string text)
-        {
-            var box = Ui.Get<ComboBox>(form, combo);
-            box.SelectedItem = box.Items.Cast<ComboValue>().Single(it => it.ToString() == text);
-        }
-
         /// <summary>
         /// Starts the program with the firmware file, chooses the port and the device's settings,
         /// and presses the switch button.
@@ -28,17 +22,17 @@ namespace FirmwareApp.Tests
             var form = new MainForm(new[] { file });
             form.Show();
             Ui.Get<Button>(form, "button3").PerformClick();
-            Choose(form, "ports", Port);
-            Choose(form, "device", device);
-            Choose(form, "adress1", address1);
+            Ui.Choose(form, "ports", Port);
+            Ui.Choose(form, "device", device);
+            Ui.Choose(form, "adress1", address1);
             if (address2 != null)
             {
-                Choose(form, "adress2", address2);
+                Ui.Choose(form, "adress2", address2);
             }
 
             if (protocol != null)
             {
-                Choose(form, "protocolCombo", protocol);
+                Ui.Choose(form, "protocolCombo", protocol);
             }
 
             Ui.Get<Button>(form, "button4").PerformClick();

@@ -74,6 +74,15 @@ namespace FirmwareApp.Tests
         }
 
         /// <summary>
+        /// Selects the item with that text in one of the form's combo boxes.
+        /// </summary>
+        public static void Choose(Form form, string combo, string text)
+        {
+            var box = Get<ComboBox>(form, combo);
+            box.SelectedItem = box.Items.Cast<ComboValue>().Single(it => it.ToString() == text);
+        }
+
+        /// <summary>
         /// Processes the form's messages until the condition holds.
         /// </summary>
         public static void Pump(Func<bool> until, int seconds = 60)

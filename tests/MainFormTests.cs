@@ -21,12 +21,6 @@ namespace FirmwareApp.Tests
             return combo.Items.Cast<object>().Select(it => it.ToString()).ToArray();
         }
 
-        private static void Choose(MainForm form, string device)
-        {
-            var combo = Combo(form, "device");
-            combo.SelectedItem = combo.Items.Cast<ComboValue>().Single(it => it.ToString() == device);
-        }
-
         [Fact]
         public void StartFillsTheLists()
         {
@@ -51,26 +45,26 @@ namespace FirmwareApp.Tests
             using (var form = new MainForm())
             {
                 form.Show();
-                Choose(form, "Контроллер ALLATRO-ТРК Slave");
+                Ui.Choose(form, "device", "Контроллер ALLATRO-ТРК Slave");
                 Assert.Equal(Enumerable.Range(1, 15).Select(it => it.ToString()), Texts(Combo(form, "adress1")));
                 Assert.Equal(new[] { "1", "2", "3", "4" }, Texts(Combo(form, "adress2")));
                 Assert.True(Ui.Get<Label>(form, "label11").Visible);
 
-                Choose(form, "Контроллер ТРК Lanfeng");
+                Ui.Choose(form, "device", "Контроллер ТРК Lanfeng");
                 Assert.Equal(Enumerable.Range(0, 32).Select(it => it.ToString()), Texts(Combo(form, "adress1")));
                 Assert.Equal("4800", Combo(form, "speed").SelectedItem.ToString());
 
-                Choose(form, "Контроллер ТРК Технопроект");
+                Ui.Choose(form, "device", "Контроллер ТРК Технопроект");
                 Assert.Equal(new[] { "CBootLoader", "CBootLoader172" }, Texts(Combo(form, "protocolCombo")));
                 Assert.True(Ui.Get<Panel>(form, "panel1").Visible);
 
-                Choose(form, "Контроллер ТРК АСУ Весы");
+                Ui.Choose(form, "device", "Контроллер ТРК АСУ Весы");
                 Assert.Equal(new[] { "CBootLoader", "CBootLoaderScales" }, Texts(Combo(form, "protocolCombo")));
 
-                Choose(form, "POS ALLATRO S380");
+                Ui.Choose(form, "device", "POS ALLATRO S380");
                 Assert.Equal("Файлы прошивки (*.s380)|*.s380", Ui.Get<OpenFileDialog>(form, "openFileDialog").Filter);
 
-                Choose(form, "USB контроллер");
+                Ui.Choose(form, "device", "USB контроллер");
                 Assert.Equal(Enumerable.Range(0, 16).Select(it => it.ToString()), Texts(Combo(form, "adress1")));
                 Assert.False(Ui.Get<Label>(form, "label11").Visible);
                 Assert.False(Ui.Get<Panel>(form, "panel1").Visible);
@@ -86,7 +80,7 @@ namespace FirmwareApp.Tests
                 using (var form = new MainForm())
                 {
                     form.Show();
-                    Choose(form, "Контроллер ALLATRO-ТРК Slave");
+                    Ui.Choose(form, "device", "Контроллер ALLATRO-ТРК Slave");
                     Combo(form, "speed").SelectedIndex = 3;
                     Combo(form, "adress1").SelectedIndex = 4;
                     Combo(form, "adress2").SelectedIndex = 2;
@@ -105,7 +99,7 @@ namespace FirmwareApp.Tests
                 using (var form = new MainForm())
                 {
                     form.Show();
-                    Choose(form, "Контроллер ТРК АСУ Весы");
+                    Ui.Choose(form, "device", "Контроллер ТРК АСУ Весы");
                     Combo(form, "protocolCombo").SelectedIndex = 1;
                     form.Close();
                 }

@@ -92,7 +92,7 @@ namespace FirmwareApp.Tests
 
                 // The firmware is for one device type: another is refused and the choice goes back.
                 var device = Ui.Get<ComboBox>(form, "device");
-                device.SelectedItem = device.Items.Cast<ComboValue>().First(it => it.ToString() == "TK Master");
+                Ui.Choose(form, "device", "TK Master");
                 Ui.Pump(() => ui.Messages.Length == 1);
                 Assert.Equal("Версия прошивки не для данного вида устройства.", ui.Messages[0]);
                 Assert.Equal("Эмулятор ТРК Искра 1.72", device.SelectedItem.ToString());
