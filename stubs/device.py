@@ -6,12 +6,18 @@ Mono lists as a port). In normal mode it answers the switch command {0x07, addre
 own address with 0x0d and enters bootloader mode; there it answers the commands of the chosen
 protocol as bootloader/ frames them, checks each page's sum and the final checksum, and writes
 the image to --out when the final checksum matches. Each command it handles is printed.
+--refuse-type refuses the type query; --hang-up-after COMMAND leaves the line after answering
+that command, as a pulled-out adapter does.
 """
 import argparse
 import atexit
+import fcntl
 import os
 import signal
+import struct
 import sys
+import termios
+import time
 import tty
 
 OK = 0x0D
@@ -27,9 +33,11 @@ def check_byte(frame):
 
 
 class Device:
-    def __init__(self, args, fd):
+    def __init__(self, args, fd, slave):
         self.args = args
         self.fd = fd
+        self.slave = slave
+        self.last = None
         self.page_size = 16 << (args.size_code - 4)
         self.pages = {}
         self.page = None
@@ -49,7 +57,7 @@ class Device:
         print(("bootloader " if self.bootloader else "normal ") + text, flush=True)
 
     def run(self):
-        while True:
+        while self.last is None or self.last != self.args.hang_up_after:
             if not self.bootloader:
                 self.normal()
             elif self.args.protocol == "raw":
@@ -58,6 +66,14 @@ class Device:
                 self.frame172()
             else:
                 self.scales()
+        # Once the last reply has reached the line and the program has read it, the line goes
+        # away under it.
+        time.sleep(0.005)
+        while struct.unpack("i", fcntl.ioctl(self.slave, termios.FIONREAD, b"\0" * 4))[0]:
+            time.sleep(0.001)
+        os.close(self.fd)
+        self.log("hang up")
+        signal.pause()
 
     def normal(self):
         if self.read()[0] != 0x07:
@@ -71,12 +87,13 @@ class Device:
 
     def handle(self, command, payload):
         """Answers one bootloader command; returns (accepted, value)."""
+        self.last = command
         if command in ("ping", "type", "size"):
             self.log(command)
         if command == "ping":
             return True, 0
         if command == "type":
-            return True, self.args.type
+            return not self.args.refuse_type, self.args.type
         if command == "size":
             return True, self.args.size_code
         if command == "address":
@@ -177,6 +194,8 @@ def main():
     parser.add_argument("--protocol", choices=("raw", "172", "scales"), default="raw")
     parser.add_argument("--out", default="device.bin")
     parser.add_argument("--refuse-page", type=int, default=-1)
+    parser.add_argument("--refuse-type", action="store_true")
+    parser.add_argument("--hang-up-after", choices=("ping", "type", "size", "address", "page", "data", "crc"))
     args = parser.parse_args()
 
     master, slave = os.openpty()
@@ -187,7 +206,7 @@ def main():
     atexit.register(lambda: os.path.islink(args.link) and os.remove(args.link))
     signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
     print("device on %s (%s)" % (args.link, os.ttyname(slave)), flush=True)
-    Device(args, master).run()
+    Device(args, master, slave).run()
 
 
 if __name__ == "__main__":
