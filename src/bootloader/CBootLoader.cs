@@ -63,19 +63,21 @@ namespace FirmwareApp.bootloader
             const byte OkByte = 0x0d;
             _port.DiscardInBuffer();
             _port.Write(new byte[] { 0x06 }, 0, 1);
-            // If the first reply byte is not the ok byte, the check is skipped and true is
-            // returned, so only a confirmed mismatch fails.
-            if ((byte)_port.ReadByte() == OkByte)
+            // A first reply byte other than the ok byte fails the check, as a mismatch does.
+            if ((byte)_port.ReadByte() != OkByte)
             {
-                var val = (DeviceEnum) _port.ReadByte();
-                // A DeviceTypes that maps to DeviceEnum.None accepts any reported device type.
-                if (DeviceConverter.Convert(dev) != DeviceEnum.None)
+                MessageBox.Show("Неверный ответ на команду [0x06].", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
+            }
+
+            var val = (DeviceEnum) _port.ReadByte();
+            // A DeviceTypes that maps to DeviceEnum.None accepts any reported device type.
+            if (DeviceConverter.Convert(dev) != DeviceEnum.None)
+            {
+                if (DeviceConverter.Convert(dev) != val)
                 {
-                    if (DeviceConverter.Convert(dev) != val)
-                    {
-                        MessageBox.Show("Неверный тип программируемого устройства. - " + ((int) val).ToString("X2") + " - " + ((int) DeviceConverter.Convert(dev)).ToString("X2"), "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        return false;
-                    }
+                    MessageBox.Show("Неверный тип программируемого устройства. - " + ((int) val).ToString("X2") + " - " + ((int) DeviceConverter.Convert(dev)).ToString("X2"), "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return false;
                 }
             }
             return true;

@@ -37,19 +37,21 @@ namespace FirmwareApp.bootloader
             // Page count, device type and ping all use WriteCmd framing, so a reply shorter than
             // two bytes makes retVal[1] throw.
             List<byte> retVal = WriteCmd(new List<byte>(), 0x56);
-            if (retVal != null)
-                if (retVal[0] == OkByte )
+            if (retVal == null || retVal[0] != OkByte )
+            {
+                MessageBox.Show("Неверный ответ на команду [0x06].", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
+            }
+
+            var val = (DeviceEnum) retVal[1];
+            if (DeviceConverter.Convert(dev) != DeviceEnum.None)
+            {
+                if (DeviceConverter.Convert(dev) != val)
                 {
-                    var val = (DeviceEnum) retVal[1];
-                    if (DeviceConverter.Convert(dev) != DeviceEnum.None)
-                    {
-                        if (DeviceConverter.Convert(dev) != val)
-                        {
-                            MessageBox.Show("Неверный тип программируемого устройства. - " + ((int) val).ToString("X2") + " - " + ((int) DeviceConverter.Convert(dev)).ToString("X2"), "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                            return false;
-                        }
-                    }
+                    MessageBox.Show("Неверный тип программируемого устройства. - " + ((int) val).ToString("X2") + " - " + ((int) DeviceConverter.Convert(dev)).ToString("X2"), "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return false;
                 }
+            }
             return true;
         }
 
