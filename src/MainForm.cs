@@ -122,7 +122,7 @@ namespace FirmwareApp
             this._path = this._file.FileName;
             // A hex file is first converted to a temporary binary, and _path then points to that
             // binary for both the dump and the load.
-            if (this._file.FileName.EndsWith(".hex"))
+            if (this._file.FileName.EndsWith(".hex", StringComparison.OrdinalIgnoreCase))
             {
                 var convert = new HexToBin(this._path, this._executePath);
                 if (!convert.ConvertFile())
@@ -380,8 +380,9 @@ namespace FirmwareApp
         }
 
         /// <summary>
-        /// Runs on the worker thread started by ProgrammingDevice, with a DeviceData argument. Only
-        /// TimeoutException is caught at this level; file errors are caught around the file loop.
+        /// Runs on the worker thread started by ProgrammingDevice, with a DeviceData argument.
+        /// TimeoutException and port IOException are caught at this level; file errors are caught
+        /// around the file loop.
         /// </summary>
         private void Run(object nData)
         {
@@ -409,7 +410,7 @@ namespace FirmwareApp
                     {
                         try
                         {
-                            using (var file = new BinaryReader(new FileStream(this._path, FileMode.Open)))
+                            using (var file = new BinaryReader(new FileStream(this._path, FileMode.Open, FileAccess.Read)))
                             {
                                 // The page count rounds up, so a partial tail still gets its own
                                 // page. With a 1000-byte file and 128-byte pages this gives 7 full
@@ -487,6 +488,10 @@ namespace FirmwareApp
             {
                 MessageBox.Show(
                     "Программирование устройства невозможно.\nУстройство не отвечает..", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            catch (IOException ex)
+            {
+                MessageBox.Show(ex.Message, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
             // The controls are re-enabled and the port closed whatever the outcome, including a
@@ -632,10 +637,9 @@ namespace FirmwareApp
 
                             indexp += 16;
                             writetext.Write("\n");
-                            // serdi starts at sizeP / 16 and the blank line is written only when
-                            // it drops below zero, so one more line than sizeP / 16 appears
-                            // between breaks.
-                            if (--serdi < 0)
+                            // serdi counts down the sizeP / 16 lines of a page; the blank line
+                            // follows the page's last line.
+                            if (--serdi <= 0)
                             {
                                 serdi = sizeP / 16;
                                 writetext.Write("\n");
@@ -804,7 +808,7 @@ namespace FirmwareApp
                 while (this._port.BytesToRead > 0 && trys > 0)
                 {
                     trys--;
-                    this._port.Read(new byte[1024], 0, this._port.BytesToRead);
+                    this._port.Read(new byte[1024], 0, Math.Min(1024, this._port.BytesToRead));
                 }
             }
 
@@ -830,6 +834,8 @@ namespace FirmwareApp
                 {
                     SetEnable(this.groupBox1, true, null);
                 }
+
+                SetVisible(this.groupBox3, false, null);
             }
         }
 

@@ -96,6 +96,9 @@ namespace FirmwareApp.Tests
                 var image = OpenFileTests.Image(1000, type);
                 var file = hex ? OpenFileTests.WriteHex(ui.Folder, image) : Bin(ui, image);
                 using (var form = Switch(file, name, "0", null, protocol))
+                // Another program reading the file and sharing it for reading only, as with a
+                // read-only file, still lets it be loaded.
+                using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     Program(form);
                     Assert.Equal(new[] { "Устройство готово к программированию", "Прошивка успешно загружена." }, ui.Messages);
@@ -105,17 +108,34 @@ namespace FirmwareApp.Tests
             }
         }
 
-        [Fact]
-        public void ADeviceOfAnotherTypeIsNotProgrammed()
+        [Theory]
+        [InlineData("--type 0x12", "USB концентратор Master", null, 0x11, "Неверный тип программируемого устройства. - 12 - 11")]
+        [InlineData("--type 0x28 --refuse-type --protocol 172", "Контроллер ТРК Технопроект", "CBootLoader172", 0x28, "Неверный ответ на команду [0x06].")]
+        public void ADeviceOfAnotherOrUnconfirmedTypeIsNotProgrammed(string options, string name, string protocol, byte type, string message)
         {
             using (var ui = new Ui())
-            using (var device = new Ui.StandIn(Port, "--type 0x12 --out device.bin"))
-            using (var form = Switch(Bin(ui, OpenFileTests.Image(300, 0x11)), "USB концентратор Master", "0"))
+            using (var device = new Ui.StandIn(Port, options + " --out device.bin"))
+            using (var form = Switch(Bin(ui, OpenFileTests.Image(300, type)), name, "0", null, protocol))
             {
                 Program(form);
-                Assert.Equal("Неверный тип программируемого устройства. - 12 - 11", ui.Messages.Last());
+                Assert.Equal(message, ui.Messages.Last());
                 Assert.DoesNotContain(device.Lines, l => l.Contains("page"));
                 Assert.False(File.Exists(Path.Combine(ui.Folder, "device.bin")));
+            }
+        }
+
+        [Fact]
+        public void APortLostWhileProgrammingIsReportedAndTheButtonsComeBack()
+        {
+            using (var ui = new Ui())
+            using (var device = new Ui.StandIn(Port, "--type 0x28 --protocol 172 --hang-up-after type"))
+            using (var form = Switch(Bin(ui, OpenFileTests.Image(300, 0x28)), "Контроллер ТРК Технопроект", "0", null, "CBootLoader172"))
+            {
+                Program(form);
+                Assert.Contains("bootloader hang up", device.Lines);
+                Assert.Equal(2, ui.Messages.Length);
+                Assert.True(Ui.Get<Button>(form, "button2").Enabled);
+                Assert.False(Ui.Get<System.IO.Ports.SerialPort>(form, "_port").IsOpen);
             }
         }
 

@@ -136,7 +136,9 @@ namespace FirmwareApp.Tests
         {
             using (var ui = new Ui())
             {
-                var path = WriteHex(ui.Folder, Image(40, 0x11));
+                // A file manager may hand on the extension in upper case.
+                var path = Path.Combine(ui.Folder, "FIRMWARE.HEX");
+                File.Move(WriteHex(ui.Folder, Image(40, 0x11)), path);
                 using (var form = new MainForm(new[] { path }))
                 {
                     form.Show();
