@@ -32,9 +32,6 @@ namespace FirmwareApp.bootloader
         /// <returns></returns>
         public bool Ping()
         {
-            // Shadows the class constant with the same value, so changing only the field would not
-            // affect this method.
-            const byte OkByte = 0x0d;
             try
             {
                 // Drops any bytes still in the receive buffer so the reply read below belongs to
@@ -60,11 +57,10 @@ namespace FirmwareApp.bootloader
         {
             // CheckDeviceType catches no timeout, so a silent device throws instead of returning
             // false.
-            const byte OkByte = 0x0d;
             _port.DiscardInBuffer();
             _port.Write(new byte[] { 0x06 }, 0, 1);
             // A first reply byte other than the ok byte fails the check, as a mismatch does.
-            if ((byte)_port.ReadByte() != OkByte)
+            if (_port.ReadByte() != OkByte)
             {
                 MessageBox.Show("Неверный ответ на команду [0x06].", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
@@ -90,10 +86,9 @@ namespace FirmwareApp.bootloader
         /// <returns></returns>
         public bool SetAddress(byte nAddr)
         {
-            const byte okByte = 0x0d;
             _port.DiscardInBuffer();
             _port.Write(new byte[] { 0x05, nAddr }, 0, 2);
-            if (_port.ReadByte() != okByte)
+            if (_port.ReadByte() != OkByte)
             {
                 MessageBox.Show("Программирование устройства невозможно.", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
@@ -108,14 +103,13 @@ namespace FirmwareApp.bootloader
         /// <returns></returns>
         public bool LoadPageIndex(int nIndex)
         {
-            const byte okByte = 0x0d;
             _port.DiscardInBuffer();
             // The page index is sent little-endian in two bytes; for example 300 goes out as 0x2C,
             // 0x01, and bits above 16 are lost.
             var index1 = (byte)(nIndex & 0xff);
             var index2 = (byte)((nIndex >> 8) & 0xff);
             _port.Write(new byte[] { 0x01, index1, index2 }, 0, 3);
-            if (_port.ReadByte() != okByte)
+            if (_port.ReadByte() != OkByte)
             {
                 return false;
             }
@@ -129,7 +123,6 @@ namespace FirmwareApp.bootloader
         /// <returns></returns>
         public bool LoadCRC(int crc)
         {
-            const byte okByte = 0x0d;
             _port.DiscardInBuffer();
             // The checksum is sent as four bytes, low byte first; for example 0x01020304 goes out
             // as 04 03 02 01.
@@ -141,7 +134,7 @@ namespace FirmwareApp.bootloader
             crc = crc >> 8;
             var crc4 = (byte)(crc & 0xff);
             _port.Write(new byte[] { 0x03, crc1, crc2, crc3, crc4 }, 0, 5);
-            if (_port.ReadByte() != okByte)
+            if (_port.ReadByte() != OkByte)
             {
                 return false;
             }
@@ -156,7 +149,6 @@ namespace FirmwareApp.bootloader
         /// <returns></returns>
         public bool LoadData(List<byte> buffer, int crc)
         {
-            const byte okByte = 0x0d;
             _port.DiscardInBuffer();
             // This changes the caller's list: the command byte is put in front and two checksum
             // bytes are appended, so the same list cannot be resent unchanged.
@@ -165,7 +157,7 @@ namespace FirmwareApp.bootloader
             buffer.Add((byte)(crc & 0xff));
             buffer.Add((byte)((crc >> 8) & 0xff));
             _port.Write(buffer.ToArray(), 0, buffer.Count);
-            if (_port.ReadByte() != okByte)
+            if (_port.ReadByte() != OkByte)
             {
                 return false;
             }
@@ -178,7 +170,6 @@ namespace FirmwareApp.bootloader
         /// <returns></returns>
         public int GetPageCount()
         {
-            const byte okByte = 0x0d;
             // A failed ping returns -1, which callers must tell apart from 0, the result for an
             // unknown size code.
             if (!Ping())
@@ -189,7 +180,7 @@ namespace FirmwareApp.bootloader
 
             _port.DiscardInBuffer();
             _port.Write(new byte[] { 0x04 }, 0, 1);
-            if (_port.ReadByte() != okByte)
+            if (_port.ReadByte() != OkByte)
             {
                 MessageBox.Show("Неверный ответ на команду [0x04].", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return -1;
