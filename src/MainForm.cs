@@ -399,10 +399,10 @@ namespace FirmwareApp
                 }
                 else if (this._nBoot.CheckDeviceType(data.Type))
                 {
-                    // Here GetPageCount is used as the page size in bytes, both to split the file
-                    // and as the length of each page sent.
-                    var pageCount = this._nBoot.GetPageCount();
-                    if (pageCount <= 0)
+                    // The page size in bytes both splits the file and is the length of each page
+                    // sent.
+                    var pageSize = this._nBoot.GetPageSize();
+                    if (pageSize <= 0)
                     {
                         MessageBox.Show("Программирование устройства невозможно.", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
@@ -415,8 +415,8 @@ namespace FirmwareApp
                                 // The page count rounds up, so a partial tail still gets its own
                                 // page. With a 1000-byte file and 128-byte pages this gives 7 full
                                 // pages plus 1, so 8 in all.
-                                var counter = file.BaseStream.Length / pageCount;
-                                if (file.BaseStream.Length % pageCount != 0)
+                                var counter = file.BaseStream.Length / pageSize;
+                                if (file.BaseStream.Length % pageSize != 0)
                                 {
                                     counter++;
                                 }
@@ -442,7 +442,7 @@ namespace FirmwareApp
 
                                     var bytes = new List<byte>();
                                     var crcp = 0;
-                                    for (var j = 1; j <= pageCount; j++)
+                                    for (var j = 1; j <= pageSize; j++)
                                     {
                                         // Past the end of the file the page is padded with 0xFF,
                                         // so the last page is always sent full-size. With a
@@ -566,19 +566,19 @@ namespace FirmwareApp
                     return false;
                 }
 
-                var pagesSizeS = this._nBoot.GetPageCount();
-                if (pagesSizeS < 0)
+                var pageSize = this._nBoot.GetPageSize();
+                if (pageSize < 0)
                 {
                     return false;
                 }
 
-                if (pagesSizeS == 0)
+                if (pageSize == 0)
                 {
                     MessageBox.Show("Неверный размер страницы.", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return false;
                 }
 
-                return this.LoadInfoToData(pagesSizeS);
+                return this.LoadInfoToData(pageSize);
             }
             catch (TimeoutException)
             {

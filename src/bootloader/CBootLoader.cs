@@ -165,10 +165,10 @@ namespace FirmwareApp.bootloader
         }
 
         /// <summary>
-        /// Получение количества страниц программируемого устройства.
+        /// Получение размера страницы программируемого устройства.
         /// </summary>
         /// <returns></returns>
-        public int GetPageCount()
+        public int GetPageSize()
         {
             // A failed ping returns -1, which callers must tell apart from 0, the result for an
             // unknown size code.
@@ -186,33 +186,33 @@ namespace FirmwareApp.bootloader
                 return -1;
             }
 
-            var retVal = 0;
-            // The size code maps to 16 << (code - 4) pages, so 0x04 gives 16 and 0x08 gives 256;
+            var pageSize = 0;
+            // The size code maps to 16 << (code - 4) bytes, so 0x04 gives 16 and 0x08 gives 256;
             // any other code gives 0.
             switch (_port.ReadByte())
             {
                 case 0x04:
-                    retVal = 16;
+                    pageSize = 16;
                     break;
 
                 case 0x05:
-                    retVal = 32;
+                    pageSize = 32;
                     break;
 
                 case 0x06:
-                    retVal = 64;
+                    pageSize = 64;
                     break;
 
                 case 0x07:
-                    retVal = 128;
+                    pageSize = 128;
                     break;
 
                 case 0x08:
-                    retVal = 256;
+                    pageSize = 256;
                     break;
             }
             
-            return retVal;
+            return pageSize;
         }
     }
 }

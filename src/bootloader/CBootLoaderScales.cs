@@ -12,7 +12,7 @@ namespace FirmwareApp.bootloader
     class CBootLoaderScales : IBootLoader
     {
         /// <summary>
-        /// Reply payloads are checked for this byte at index 0; CheckDeviceType and GetPageCount
+        /// Reply payloads are checked for this byte at index 0; CheckDeviceType and GetPageSize
         /// also read index 1.
         /// </summary>
         private const byte OkByte = 0x0d;
@@ -56,10 +56,10 @@ namespace FirmwareApp.bootloader
         }
 
         /// <summary>
-        /// Получение количества страниц программируемого устройства.
+        /// Получение размера страницы программируемого устройства.
         /// </summary>
         /// <returns></returns>
-        public int GetPageCount()
+        public int GetPageSize()
         {
             if (!Ping())
             {
@@ -75,30 +75,30 @@ namespace FirmwareApp.bootloader
                 return -1;
             }
 
-            var retVal2 = 0;
+            var pageSize = 0;
             switch (retVal[1])
             {
                 case 0x04:
-                    retVal2 = 16;
+                    pageSize = 16;
                     break;
 
                 case 0x05:
-                    retVal2 = 32;
+                    pageSize = 32;
                     break;
 
                 case 0x06:
-                    retVal2 = 64;
+                    pageSize = 64;
                     break;
 
                 case 0x07:
-                    retVal2 = 128;
+                    pageSize = 128;
                     break;
 
                 case 0x08:
-                    retVal2 = 256;
+                    pageSize = 256;
                     break;
             }
-            return retVal2;
+            return pageSize;
         }
 
         /// <summary>

@@ -38,8 +38,8 @@ namespace FirmwareApp.bootloader
         bool LoadData(List<byte> buffer, int crc);
 
         /// <summary>
-        /// Получение количества страниц программируемого устройства.
+        /// Получение размера страницы программируемого устройства.
         /// </summary>
-        int GetPageCount();
+        int GetPageSize();
     }
 }
