@@ -279,7 +279,7 @@ namespace FirmwareApp
             this.button4.TabIndex = 8;
             this.toolTip1.SetToolTip(this.button4, "Перевести устройство в режим программирования");
             this.button4.UseVisualStyleBackColor = true;
-            this.button4.Click += new System.EventHandler(this.Button2Click);
+            this.button4.Click += new System.EventHandler(this.SwitchClick);
             // 
             // settings
             // 
@@ -347,7 +347,7 @@ namespace FirmwareApp
             this.button2.TabIndex = 1;
             this.toolTip1.SetToolTip(this.button2, "Программировать устройство");
             this.button2.UseVisualStyleBackColor = true;
-            this.button2.Click += new System.EventHandler(this.Button4Click);
+            this.button2.Click += new System.EventHandler(this.ProgramClick);
             // 
             // button1
             // 

@@ -92,7 +92,7 @@ namespace FirmwareApp
         {
             this.adress1.Items.Clear();
             this.device.Items.Clear();
-            speed.Items.Clear();
+            this.speed.Items.Clear();
 
             // Only the generic addresses, with AddressIndex -1, are listed at start. Speed
             // defaults to the last entry in the list.
@@ -181,7 +181,7 @@ namespace FirmwareApp
             return DeviceConverter.GetBootLoader(nType, this._port, prot.Index);
         }
 
-        private void Button2Click(object sender, EventArgs e)
+        private void SwitchClick(object sender, EventArgs e)
         {
             SetEnable(this.button4, false, Properties.Resources.app);
             SetEnable(this.button2, false, Properties.Resources.play_off);
@@ -607,8 +607,8 @@ namespace FirmwareApp
                 {
                     using (var file = new BinaryReader(new FileStream(this._path, FileMode.Open, FileAccess.Read)))
                     {
-                        var indexp = 0;
-                        var serdi = sizeP / 16;
+                        var offset = 0;
+                        var linesLeft = sizeP / 16;
                         var pagesCount = file.BaseStream.Length / sizeP;
                         if (file.BaseStream.Length % sizeP != 0)
                         {
@@ -616,32 +616,32 @@ namespace FirmwareApp
                         }
 
                         this.pagesCount.Text = pagesCount.ToString();
-                        while (file.BaseStream.Length != file.BaseStream.Position && indexp < 1072)
+                        while (file.BaseStream.Length != file.BaseStream.Position && offset < 1072)
                         {
-                            writetext.Write("{0:X4}:\t", indexp);
+                            writetext.Write("{0:X4}:\t", offset);
                             for (var i = 0; i < 16; i++)
                             {
-                                var bed = 0xFF;
+                                var value = 0xFF;
                                 if (file.BaseStream.Length != file.BaseStream.Position)
                                 {
-                                    bed = file.ReadByte();
+                                    value = file.ReadByte();
                                 }
 
-                                writetext.Write("{0:X2}\t", bed);
-                                if (indexp == 0 && i == 4)
+                                writetext.Write("{0:X2}\t", value);
+                                if (offset == 0 && i == 4)
                                 {
                                     // тип устройства
-                                    this._nSelectedType = (DeviceEnum)bed;
+                                    this._nSelectedType = (DeviceEnum)value;
                                 }
                             }
 
-                            indexp += 16;
+                            offset += 16;
                             writetext.Write("\n");
-                            // serdi counts down the sizeP / 16 lines of a page; the blank line
-                            // follows the page's last line.
-                            if (--serdi <= 0)
+                            // linesLeft counts down the sizeP / 16 lines of a page; the blank
+                            // line follows the page's last line.
+                            if (--linesLeft <= 0)
                             {
-                                serdi = sizeP / 16;
+                                linesLeft = sizeP / 16;
                                 writetext.Write("\n");
                             }
                         }
@@ -798,7 +798,7 @@ namespace FirmwareApp
             this._wait = wait.ToString();
         }
 
-        private void Button4Click(object sender, EventArgs e)
+        private void ProgramClick(object sender, EventArgs e)
         {
             // Any bytes left in the receive buffer are drained before programming, at most five
             // reads, so stale replies are not taken as bootloader answers.
