@@ -222,28 +222,28 @@ namespace FirmwareApp.bootloader
         /// </summary>
         private List<byte> WriteCmd(List<byte> nData, byte nCommand)
         {
-            var retVal = new List<byte>{0x01, nCommand};
+            var frame = new List<byte>{0x01, nCommand};
 
             foreach (var t in nData)
             {
                 // Splitting into nibbles keeps payload bytes between 0x30 and 0x3F, so they never
                 // equal the 0x01 start or 0x03 end markers.
-                retVal.Add((byte)((t>>4 & 0x0f) + 0x30));
-                retVal.Add((byte)((t & 0x0f) + 0x30));
+                frame.Add((byte)((t>>4 & 0x0f) + 0x30));
+                frame.Add((byte)((t & 0x0f) + 0x30));
             }
 
-            retVal.AddRange(new byte[] { 0x03 } );
+            frame.AddRange(new byte[] { 0x03 } );
 
             var crc = 0;
-            foreach (var t in retVal)
+            foreach (var t in frame)
             {
                 crc = crc ^ t;
             }
 
-            retVal.Add((byte)(crc ^ 0x01));
+            frame.Add((byte)(crc ^ 0x01));
 
             _port.DiscardInBuffer();
-            _port.Write(retVal.ToArray(), 0, retVal.Count);
+            _port.Write(frame.ToArray(), 0, frame.Count);
             
             try
             {
