@@ -49,28 +49,9 @@ namespace FirmwareApp.Tests
             get { lock (_messages) return _messages.ToArray(); }
         }
 
-        public static object Call(object target, string method, params object[] args)
-        {
-            var info = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                .Single(m => m.Name == method && m.GetParameters().Length == args.Length);
-            try
-            {
-                return info.Invoke(target, args);
-            }
-            catch (TargetInvocationException ex)
-            {
-                throw ex.InnerException;
-            }
-        }
-
         public static T Get<T>(object target, string field)
         {
             return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-        }
-
-        public static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
         }
 
         /// <summary>
